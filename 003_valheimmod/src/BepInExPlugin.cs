@@ -17,7 +17,7 @@ namespace valheim_mod
 		public const string pluginGuid = "telvidex.chaostricks";
 		public const string pluginName = "Chaos Tricks";
 		public const string pluginVersion = "2.1.0";
-		private ManualLogSource loggerHook;
+		public static ManualLogSource loggerHook;
 
 		public void Awake()
 		{

@@ -32,6 +32,10 @@ namespace valheim_mod
         private IEventsDataParser eventsParser = null;
         private string keyEventsPath = null;
         /// <summary>
+        /// The companion app's websocket room for this game.
+        /// </summary>
+        private const string room = "valheim";
+        /// <summary>
         /// The waiting notice is shown once, on the first frame the player is ready, whether or not
         /// the app has connected.
         /// </summary>
@@ -85,6 +89,31 @@ namespace valheim_mod
             MainPatcher.InitPatch();
 
             instance = this;
+        }
+
+        /// <summary>
+        /// Creates the events parser, the key reader and the websocket reader with ProcessEvent as
+        /// their handler, registers the commands and makes the socket, which the reader connects by
+        /// its own retries on the ready frames.
+        /// </summary>
+        public void Start()
+        {
+            var logger = LoggerFactory.Logger;
+            logger.Log("InteractiveMod Start");
+            eventsParser = new EventsDataParser();
+            eventsReaderByKey = new EventsReaderOnKey(ProcessEvent, eventsParser, logger.Log, logger.LogDebugError);
+            eventsReader = new WebSocketEventsReader<SettingsData>(ProcessEvent, eventsParser, logger.Log, logger.LogDebugError)
+            {
+                OnOpen = OnConnected,
+                OnCloseOnlyAfterConnect = OnDisconnected
+            };
+            keyEventsPath = Path.Combine(UtilitySettings.BaseFolder, "key_events.txt");
+
+            InitCommands(true);
+            InitOthersManagers();
+
+            var folder = UtilitySettings.BaseFolder;
+            eventsReader.InitDefaultSocket(folder, room, eventsReader.GetPortFromSettingsOrDefault(folder));
         }
 
         public void OnDestroy()
@@ -320,8 +349,7 @@ namespace valheim_mod
                     // earlier wait in the reader.
                     eventsReader.ReadAndProcessAllWithDelayOnFrame(Time.deltaTime);
 
-                    // Ctrl+Keypad5 reads events from keyEventsPath, which is never assigned in
-                    // this class.
+                    // Ctrl+Keypad5 reads and runs the events in keyEventsPath.
                     if (Input.GetKey(KeyCode.LeftControl) && (Input.GetKeyDown(KeyCode.Keypad5)))
                         eventsReaderByKey.ReadAndProcessAllOnKey(keyEventsPath);
 

@@ -1,4 +1,3 @@
-using ModUnityTools;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -11,7 +10,6 @@ using ModHelper;
 using UnityEngine.UI;
 using HarmonyLib;
 using System.Collections;
-using WebSocketIO.RequestMethods;
 
 namespace valheim_mod
 {
@@ -26,7 +24,7 @@ namespace valheim_mod
 		{
 			get
 			{
-				logger = logger == null ? new ModHelper.BufferedLogger(50, "interactive_mod_log.txt", GameProxy.IsDebugMode()) : logger;
+				logger = logger == null ? new ExtendedLogger() : logger;
 				return logger;
 			}
 		}
@@ -195,7 +193,7 @@ namespace valheim_mod
 						continue;
 					}
 
-					Text textField = textFieldInfo.GetValue(hudData) as Text;
+					UnityEngine.UI.Text textField = textFieldInfo.GetValue(hudData) as UnityEngine.UI.Text;
 					if (textField == null)
 						continue;
 

@@ -31,7 +31,7 @@ namespace valheim_mod
 		/// Prefabs that KillSpawnedEnemyOnDeath leaves alone even if they carry the dead player's
 		/// name.
 		/// </summary>
-		private readonly string[] animalList = new string[] { "Deer", "Neck", "Boar", "Hare", "Hen", "Lox" };
+		public readonly string[] animalList = new string[] { "Deer", "Neck", "Boar", "Hare", "Hen", "Lox" };
 
 		public class PackageEnemiesData
 		{

@@ -134,7 +134,7 @@ namespace valheim_mod.Commands
             }
         }
 
-        public static void ProcessEnemyName(GameObject obj, string name, Player owner)
+        public static void ProcessEnemyName(GameObject obj, string name, Player owner = null)
         {
             try
             {

@@ -26,7 +26,7 @@ namespace valheim_mod.Commands
 
         public virtual string Id { get; }
 
-        public RainWeather(string cmdID, string prefabNameProj, string prefabNameOnHit, string weather, MeteorSpawner.MeteorProjectileParameters meteorParameters, float spawnFrequency = 1f)
+        public RainWeather(string cmdID, string prefabNameProj, string prefabNameOnHit, string weather, MeteorSpawner.MeteorProjectileParameters meteorParameters = null, float spawnFrequency = 1f)
         {
             this.prefabNameProj = prefabNameProj;
             this.prefabNameOnHit = prefabNameOnHit;
