@@ -38,12 +38,12 @@ namespace WebSocketIO
 
         protected void DebugWebSocketLog(string s)
         {
-            if (isEnableDebugLog && logger != null) logger.LogInfo($"[DEBUG] ChaosTricks WebSocketHandler: {s}");
+            if (isEnableDebugLog && logger != null) logger.Log($"[DEBUG] ChaosTricks WebSocketHandler: {s}");
         }
 
         protected void DebugWebSocketLogError(string s)
         {
-            if (isEnableDebugLog && logger != null) logger.LogError($"[DEBUG] ChaosTricks WebSocketHandler: {s}");
+            if (isEnableDebugLog && logger != null) logger.Log($"[DEBUG] ChaosTricks WebSocketHandler: {s}");
         }
 
         public Action<string, string> OnCustomMessage { get; set; }
@@ -114,7 +114,7 @@ namespace WebSocketIO
             {
                 // Both a null parse result and an exception yield an empty message. Its type ""
                 // then falls through to the custom branch.
-                return JsonUtils.Generate().FromString<WebSocketMessage>(data) ?? new WebSocketMessage();
+                return ModHelper.UtilityJson.Generate().FromString<WebSocketMessage>(data) ?? new WebSocketMessage();
             }
             catch (Exception e)
             {

@@ -89,7 +89,7 @@ namespace WebSocketIO
             try
             {
                 // A null result is returned as is; only an exception falls back to a new T.
-                var parsed = JsonUtils.Generate().FromString<T>(data);
+                var parsed = ModHelper.UtilityJson.Generate().FromString<T>(data);
                 ReaderLog($"settings parsing completed: {data}");
                 return parsed;
             }
@@ -256,7 +256,7 @@ namespace WebSocketIO
             // Library logging stays off unless a .debug_websocket file exists in settingsDir; a
             // null dir checks the current directory.
             if (!File.Exists(Path.Combine(settingsDir ?? "", ".debug_websocket")))
-                ws.Log.Level = LogLevel.None;
+                ws.Log.Level = LogLevel.Fatal;
             
             SocketHandler = socketHandler;
             Socket = ws;

@@ -4,7 +4,7 @@ namespace ModHelper
 {
     public class UtilityJson
     {
-        public static Interfaces.IJsonUtil Generate(Interfaces.ILogger logger)
+        public static Interfaces.IJsonUtil Generate(Interfaces.ILogger logger = null)
         {
             // Debug mode is on only when a file named ".mod_debug" exists in the working
             // directory.
