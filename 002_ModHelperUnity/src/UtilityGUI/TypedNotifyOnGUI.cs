@@ -166,7 +166,7 @@ namespace ModHelperUnity.UtilityGUI {
         // The offsets shift the box by a fraction of the free space. At 0 it is centred; an offset
         // of 0.5 puts it at the right or bottom edge.
         var notifyBackgroundRect = new Rect {
-          x = (Screen.width - notifyBackgroundWidth) * (0.5f + notifyParameters.notifyHorisontalOffset),
+          x = (Screen.width - notifyBackgroundWidth) * (0.5f + notifyParameters.notifyHorizontalOffset),
           y = (Screen.height - notifyBackgroundHeight) * (0.5f + notifyParameters.notifyVerticalOffset),
           width = notifyBackgroundWidth,
           height = notifyBackgroundHeight
