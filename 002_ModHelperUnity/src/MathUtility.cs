@@ -4,9 +4,9 @@ using UnityEngine;
 namespace ModHelperUnity {
   public class MathUtility {
     public static int GetSign() {
-      // The integer Range excludes the maximum, so it returns -1 or 0. This check is therefore
-      // always true and the result is always -1.
-      if (UnityEngine.Random.Range(-1, 1) <= 0) return -1;
+      // The integer Range excludes the maximum, so it returns -1 or 0: -1 gives -1 and 0 gives 1,
+      // each about half the time.
+      if (UnityEngine.Random.Range(-1, 1) < 0) return -1;
       return 1;
     }
 
@@ -37,9 +37,9 @@ namespace ModHelperUnity {
     public static Vector3 FindRandomSpawnPointNearPositionFixY(Vector3 pos, float minDistance, float maxDistance,
                                                            float yFixOffset, LayerMask mask) {
       var spawnPoint = FindRandomSpawnPointNearPosition(pos, minDistance, maxDistance);
-      // The ray is cast 10 units straight down from 10 units above pos, so it only reaches down to
-      // pos.y. Its X/Z is pos, not the random point.
-      if (UnityEngine.Physics.Raycast((pos + Vector3.up * 10), Vector3.down,
+      // The ray is cast 10 units straight down from 10 units above the random point, so it only
+      // reaches down to pos.y.
+      if (UnityEngine.Physics.Raycast((spawnPoint + Vector3.up * 10), Vector3.down,
            out RaycastHit hitInfo, 10f, mask)) {
         // On a hit the random point is replaced by the hit point, then raised by yFixOffset.
         spawnPoint = hitInfo.point;
