@@ -187,7 +187,7 @@ namespace valheim_mod
             console.RegisterCommand(new EnemiesRemover());
             console.RegisterCommand(new GodMod());
             console.RegisterCommand(new StandardWeather());
-            console.RegisterCommand(new StatusEffect());
+            console.RegisterCommand(new Commands.StatusEffect());
             console.RegisterCommand(new PoisonStatusEffect());
             console.RegisterCommand(new BurningStatusEffect());
             console.RegisterCommand(new ProjectileSpawner());

@@ -615,7 +615,7 @@ namespace valheim_mod
 		/// A value that can't be parsed is logged and the default returned. The argument is still
 		/// consumed either way.
 		/// </summary>
-		public static int ReadInt(IEnumerator<string> args, int defaultValue)
+		public static int ReadInt(IEnumerator<string> args, int defaultValue = 0)
 		{
 			if (args == null || !args.MoveNext())
 				return defaultValue;

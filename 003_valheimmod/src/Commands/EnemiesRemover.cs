@@ -34,7 +34,7 @@ namespace valheim_mod.Commands
                 if (!c.IsPlayer())
                 {
                     Kill(c);
-                    FxEffectSpawner.SpawnFXAtCharacter(c, "vfx_ghost_death", spawnOffset: new Vector3(0, 0.5f, 0));
+                    FxEffectSpawner.SpawnFXAtCharacter(c, "vfx_ghost_death", offset: new Vector3(0, 0.5f, 0));
                 }
             }
         }

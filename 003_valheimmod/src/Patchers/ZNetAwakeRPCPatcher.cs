@@ -31,7 +31,7 @@ namespace valheim_mod.Patchers
             rpc.Register<ZPackage>("telvidex_RaiseSkill", (sender, pkg) => RaiseSkill.sharedInstance.SwitchFunc(pkg.ReadString(), pkg.ReadInt()));
             rpc.Register<ZPackage>("telvidex_GiveRandomItem", (sender, pkg) => GiveRandomItem.sharedInstance.SpawnItem(GameProxy.CurrentPlayer, pkg.ReadString(), pkg.ReadInt(), pkg.ReadString()));
             rpc.Register("telvidex_ItemsRepairer", sender => ItemsRepairer.RepairAll());
-            rpc.Register<ZPackage>("telvidex_StatusEffect", (sender, pkg) => StatusEffect.AddStatusEffect(GameProxy.CurrentPlayer, pkg.ReadString()));
+            rpc.Register<ZPackage>("telvidex_StatusEffect", (sender, pkg) => Commands.StatusEffect.AddStatusEffect(GameProxy.CurrentPlayer, pkg.ReadString()));
             rpc.Register<ZPackage>("telvidex_RoadSpawner", (sender, pkg) => RoadSpawner.SpawnRoad(GameProxy.CurrentPlayer, pkg.ReadInt()));
             rpc.Register("telvidex_BurningStatusEffect", sender => BurningStatusEffect.AddBurningEffect(GameProxy.CurrentPlayer));
             rpc.Register("telvidex_PoisonStatusEffect", sender => PoisonStatusEffect.AddPoisonEffect(GameProxy.CurrentPlayer));

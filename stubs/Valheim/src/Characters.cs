@@ -33,6 +33,8 @@ public class Character : MonoBehaviour
     private static readonly List<Character> s_characters = new List<Character>();
 
     public string m_name = "";
+    public float m_walkSpeed = 1.6f;
+    public float m_runSpeed = 7f;
     /// <summary>Base health of the prefab.</summary>
     public float m_health = 10f;
     /// <summary>Stand-in only: what GetBodyArmor returns.</summary>
@@ -175,6 +177,15 @@ public class Player : Humanoid
     private int m_modelIndex;
     private float m_stamina = 100f;
     private readonly float m_maxStamina = 100f;
+    private float m_shownRunSpeed = 7f;
+
+    /// <summary>Prints a change of the run speed, which the player notices.</summary>
+    private void Update()
+    {
+        if (m_runSpeed != m_shownRunSpeed)
+            StubWorld.Say($"player run speed {StubWorld.F(m_shownRunSpeed)} -> {StubWorld.F(m_runSpeed)}");
+        m_shownRunSpeed = m_runSpeed;
+    }
 
     protected override void Awake()
     {
