@@ -1,0 +1,21 @@
+using System.IO;
+using System.Linq;
+using HarmonyLib;
+using ModHelper;
+using valheim_mod;
+using Xunit;
+
+public class ModStartTests
+{
+    [Fact]
+    public void M1_StartLoadsDataPatchesAndConnectsToThePortOfItsFolder()
+    {
+        ModWorld.Start();
+        Assert.Equal(ModWorld.Folder, UtilitySettings.BaseFolder);
+        Assert.Contains(Harmony.GetAllPatchedMethods(), m => m.Name == "RPC_Damage");
+        Assert.True(InteractiveMod.console.IsValidCommandLine("give_item Wood 2"));
+        Assert.Equal(1, ModWorld.Sessions.Count);
+        Assert.Contains("[game] chat: Waiting until", ModWorld.LoadOutput);
+        Assert.Contains("connected!", ModWorld.LoadOutput);
+    }
+}
