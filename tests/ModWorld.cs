@@ -14,7 +14,7 @@ using WebSocketSharp.Server;
 /// Test helper: the plug-in loaded once per run as the host loads it (a GameObject with
 /// BepInExPlugin: Awake, then Start on the first frame; Harmony patches must be applied once), a
 /// companion app server on 127.0.0.1 at the port written to ChaosWebSocketConfig.txt in the
-/// plug-in's folder, and a fresh game world for each test.
+/// plug-in's folder, debug mode on (a .debug file), and a fresh game world for each test.
 /// </summary>
 public static class ModWorld
 {
@@ -54,6 +54,8 @@ public static class ModWorld
                 Port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 listener.Stop();
                 File.WriteAllText(Path.Combine(Folder, "ChaosWebSocketConfig.txt"), Port.ToString());
+                // Debug mode (debug log lines and hotkeys) is read once, when the plug-in loads.
+                File.WriteAllText(Path.Combine(Folder, ".debug"), "");
                 Server = new WebSocketServer(IPAddress.Loopback, Port);
                 Server.AddWebSocketService<AppBehavior>(Room);
                 Server.Start();
