@@ -39,6 +39,7 @@ namespace UnityEngine {
       (T)Instantiate((Object)original, position, rotation);
 
     public static Object Instantiate(Object original) {
+      CheckNotNull(original);
       if (original is GameObject go) return CopyToScene(go, go.transform.position, go.transform.rotation);
       if (original is Component c) return CopyToScene(c.gameObject, c.transform.position, c.transform.rotation).components[c.gameObject.components.IndexOf(c)];
       var copy = (Object)original.MemberwiseClone();
@@ -47,9 +48,14 @@ namespace UnityEngine {
     }
 
     public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
+      CheckNotNull(original);
       var go = original as GameObject ?? ((Component)original).gameObject;
       var copy = CopyToScene(go, position, rotation);
       return original is Component c ? copy.components[go.components.IndexOf(c)] : (Object)copy;
+    }
+
+    private static void CheckNotNull(Object original) {
+      if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
     }
 
     private static GameObject CopyToScene(GameObject original, Vector3 position, Quaternion rotation) {
@@ -259,6 +265,10 @@ namespace UnityEngine.SceneManagement {
 
 namespace UnityEngine.UI {
   public class Text : MonoBehaviour {
+    public virtual string text { get; set; } = "";
+  }
+
+  public class InputField : MonoBehaviour {
     public virtual string text { get; set; } = "";
   }
 }
