@@ -60,6 +60,7 @@ public static class ModWorld
                 Server.AddWebSocketService<AppBehavior>(Room);
                 Server.Start();
                 plugin = new GameObject("plugin");
+                UnityEngine.Object.DontDestroyOnLoad(plugin);
                 plugin.AddComponent<BepInExPlugin>();
                 StubEngine.RunFrame(0.01f);
                 StubWorld.Start();
@@ -68,6 +69,8 @@ public static class ModWorld
             });
             return Player.m_localPlayer;
         }
+        // Other tests point BaseFolder elsewhere; the plug-in set it to its own folder.
+        ModHelper.UtilitySettings.BaseFolder = Folder;
         if (Game.instance != null)
             StubWorld.Stop();
         return StubWorld.Start();

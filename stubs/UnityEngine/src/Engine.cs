@@ -74,10 +74,10 @@ namespace UnityEngine {
     }
 
     /// <summary>
-    /// Destroys every scene object and forgets pressed keys (for tests).
+    /// Destroys every scene object but those kept with DontDestroyOnLoad, and forgets pressed keys (for tests).
     /// </summary>
     public static void Reset() {
-      foreach (var go in Scene) Object.Destroy(go);
+      foreach (var go in Scene.Where(g => !g.keptOnLoad)) Object.Destroy(go);
       pressed.Clear();
       Input.NextFrame(pressed);
     }

@@ -125,7 +125,11 @@ namespace UnityEngine {
       c.destroyed = true;
     }
 
-    public static void DontDestroyOnLoad(Object target) { }
+    /// <summary>Stand-in: the object is kept by StubEngine.Reset, as a scene load keeps it.</summary>
+    public static void DontDestroyOnLoad(Object target) {
+      var go = target as GameObject ?? (target as Component)?.gameObject;
+      if (go != null) go.keptOnLoad = true;
+    }
 
     public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
     public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
@@ -138,7 +142,7 @@ namespace UnityEngine {
 
   public class GameObject : Object {
     internal readonly List<Component> components = new List<Component>();
-    internal bool inScene;
+    internal bool inScene, keptOnLoad;
 
     public GameObject() : this("New Game Object") { }
     public GameObject(string name) : this(name, true) { }
