@@ -72,8 +72,9 @@ public class ZDO
 public class ZDOMan
 {
     public static ZDOMan instance;
-    /// <summary>This peer's id: the UserID of every ZDO made here.</summary>
-    public readonly long m_sessionID = 1L;
+    private static long s_lastSessionID;
+    /// <summary>This peer's id: the UserID of every ZDO made here; each session has its own.</summary>
+    public readonly long m_sessionID = ++s_lastSessionID;
     private readonly Dictionary<ZDOID, ZDO> m_objects = new Dictionary<ZDOID, ZDO>();
     private uint m_nextUid = 1u;
 
