@@ -14,6 +14,8 @@ public class ModStartTests
         Assert.Equal(ModWorld.Folder, UtilitySettings.BaseFolder);
         Assert.Contains(Harmony.GetAllPatchedMethods(), m => m.Name == "RPC_Damage");
         Assert.True(InteractiveMod.console.IsValidCommandLine("give_item Wood 2"));
+        // Registered: its own check rejects an unknown item (a line of no mod command is valid).
+        Assert.False(InteractiveMod.console.IsValidCommandLine("give_item NoSuchItem 2"));
         Assert.Equal(1, ModWorld.Sessions.Count);
         Assert.Contains("[game] chat: Waiting until", ModWorld.LoadOutput);
         Assert.Contains("connected!", ModWorld.LoadOutput);
