@@ -16,9 +16,6 @@ public class ModCommandsTests
     private static Player Fresh(string settings = "{}")
     {
         var player = ModWorld.Start();
-        // Until the first config answer is in, Settings is a new default object at each read, so
-        // UseSettings would not wait and that late answer could replace the settings sent.
-        ModWorld.FramesUntil(() => InteractiveMod.Settings == InteractiveMod.Settings, 0.01f);
         ModWorld.UseSettings(settings);
         return player;
     }

@@ -46,17 +46,6 @@ public class ModJobsTests
     private static GameObject Spawn(string prefab, Vector3 pos) =>
         UnityEngine.Object.Instantiate(ZNetScene.instance.GetPrefab(prefab), pos, Quaternion.identity);
 
-    /// <summary>
-    /// The app's config message, sent once the answer to the mod's own request on connect is in
-    /// (until then Settings gives a new default each call), so that answer cannot overwrite it.
-    /// </summary>
-    private static void Use(string json)
-    {
-        ModWorld.Connect();
-        ModWorld.FramesUntil(() => InteractiveMod.Settings == InteractiveMod.Settings, 0.01f);
-        ModWorld.UseSettings(json);
-    }
-
     /// <summary>Runs a command line as the event of that id from user Bob runs it.</summary>
     private static bool RunEvent(string id, string line) =>
         InteractiveMod.console.RunCommand(line, new EventsData { EventID = id, Username = "Bob", Lang = "en" },
@@ -69,7 +58,7 @@ public class ModJobsTests
         Spawn("Player", new Vector3(50f, 0f, 0f)); // another player's character
         try
         {
-            Use("{\"isAllPlayers\": false, \"hitpointsModifier\": 300}");
+            ModWorld.UseSettings("{\"isAllPlayers\": false, \"hitpointsModifier\": 300}");
             Assert.False(InteractiveMod.Settings.isAllPlayers);
             Assert.Equal(300, InteractiveMod.Settings.hitpointsModifier);
             var local = ModWorld.Output(() => ModWorld.Run("test_spawn_projectile projectile_meteor"));
@@ -78,7 +67,7 @@ public class ModJobsTests
         }
         finally
         {
-            Use("{}");
+            ModWorld.UseSettings("{}");
         }
         var all = ModWorld.Output(() => ModWorld.Run("test_spawn_projectile projectile_meteor"));
         Assert.Equal(2, Count(all, "projectile_meteor launched"));
@@ -268,7 +257,7 @@ public class ModJobsTests
         };
         var commands = JObject.Parse(File.ReadAllText(Path.Combine(ModWorld.Folder, "commands.data")));
         ModWorld.Start();
-        Use("{\"isAllPlayers\": false}");
+        ModWorld.UseSettings("{\"isAllPlayers\": false}");
         var failed = new List<string>();
         try
         {
@@ -290,7 +279,7 @@ public class ModJobsTests
         }
         finally
         {
-            Use("{}");
+            ModWorld.UseSettings("{}");
         }
         Assert.Empty(failed);
         Assert.Equal(checks.Count, commands.Count);

@@ -102,6 +102,8 @@ public static class ModWorld
     public static void UseSettings(string json)
     {
         Connect();
+        // Until the answer to the mod's own request is in, Settings is a new default at each read.
+        FramesUntil(() => InteractiveMod.Settings == InteractiveMod.Settings, 0.01f);
         var before = InteractiveMod.Settings;
         Sessions.Broadcast(Envelope("config", json));
         FramesUntil(() => InteractiveMod.Settings != before && InteractiveMod.Settings == InteractiveMod.Settings, 0.01f);
