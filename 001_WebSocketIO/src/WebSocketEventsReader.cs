@@ -256,7 +256,7 @@ namespace WebSocketIO
             // Library logging stays off unless a .debug_websocket file exists in settingsDir; a
             // null dir checks the current directory.
             if (!File.Exists(Path.Combine(settingsDir ?? "", ".debug_websocket")))
-                ws.Log.Level = LogLevel.Fatal;
+                ws.Log.Output = (data, file) => { };
             
             SocketHandler = socketHandler;
             Socket = ws;
