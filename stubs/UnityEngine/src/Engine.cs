@@ -154,8 +154,6 @@ namespace UnityEngine {
 
     public static bool GetKey(KeyCode key) => held.Contains(key);
     public static bool GetKeyDown(KeyCode key) => held.Contains(key) && !before.Contains(key);
-    public static bool GetKeyUp(KeyCode key) => before.Contains(key) && !held.Contains(key);
-    public static bool anyKey => held.Count > 0;
   }
 
   public enum KeyCode {
@@ -182,9 +180,6 @@ namespace UnityEngine {
 
     public static string dataPath => dataFolder ?? (dataFolder =
       Directory.GetDirectories(Directory.GetCurrentDirectory(), "*_Data").FirstOrDefault() ?? Directory.GetCurrentDirectory());
-    public static string persistentDataPath => dataPath;
-    public static bool isPlaying => true;
-    public static void Quit() { }
   }
 
   public static class Screen {

@@ -30,16 +30,11 @@ namespace UnityEngine {
     public static int Max(int a, int b) => a > b ? a : b;
     public static float Sign(float f) => f >= 0f ? 1f : -1f;
     public static float Floor(float f) => (float)Math.Floor(f);
-    public static float Ceil(float f) => (float)Math.Ceiling(f);
     public static float Round(float f) => (float)Math.Round(f);
-    public static int FloorToInt(float f) => (int)Math.Floor(f);
-    public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-    public static int RoundToInt(float f) => (int)Math.Round(f);
     public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
     public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
     public static float Clamp01(float value) => Clamp(value, 0f, 1f);
     public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
-    public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0f;
     public static float MoveTowards(float current, float target, float maxDelta) =>
       Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
     public static bool Approximately(float a, float b) =>
@@ -64,7 +59,6 @@ namespace UnityEngine {
     public float sqrMagnitude => x * x + y * y + z * z;
     public float magnitude => Mathf.Sqrt(sqrMagnitude);
     public Vector3 normalized { get { var m = magnitude; return m > 1E-05f ? this / m : zero; } }
-    public void Normalize() => this = normalized;
 
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -82,7 +76,6 @@ namespace UnityEngine {
       new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
     public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
     public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
-    public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
     /// <summary>
     /// Unsigned angle in degrees.
@@ -220,11 +213,7 @@ namespace UnityEngine {
 
     public static Color white => new Color(1f, 1f, 1f);
     public static Color black => new Color(0f, 0f, 0f);
-    public static Color red => new Color(1f, 0f, 0f);
-    public static Color green => new Color(0f, 1f, 0f);
-    public static Color blue => new Color(0f, 0f, 1f);
     public static Color yellow => new Color(1f, 0.92156863f, 0.015686275f);
-    public static Color gray => new Color(0.5f, 0.5f, 0.5f);
     public static Color clear => new Color(0f, 0f, 0f, 0f);
 
     public static implicit operator Color32(Color c) => new Color32(
@@ -249,7 +238,6 @@ namespace UnityEngine {
       return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}";
     }
 
-    public static string ToHtmlStringRGB(Color color) => ToHtmlStringRGBA(color).Substring(0, 6);
   }
 
   public struct Rect {
@@ -307,7 +295,6 @@ namespace UnityEngine {
       }
     }
 
-    public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
   }
 
   public struct LayerMask {
@@ -329,7 +316,6 @@ namespace UnityEngine {
       return names.IndexOf(layerName);
     }
 
-    public static string LayerToName(int layer) => layer >= 0 && layer < names.Count ? names[layer] : "";
 
     public static int GetMask(params string[] layerNames) {
       var mask = 0;

@@ -118,7 +118,6 @@ namespace UnityEngine {
     }
 
     public static void Destroy(Object obj, float t) => Destroy(obj);
-    public static void DestroyImmediate(Object obj) => Destroy(obj);
 
     private static void DestroyComponent(Component c) {
       if (c is MonoBehaviour mb && mb.awoken) StubEngine.Call(mb, "OnDestroy");
@@ -209,7 +208,6 @@ namespace UnityEngine {
 
   public class Behaviour : Component {
     public bool enabled { get; set; } = true;
-    public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
   }
 
   public class MonoBehaviour : Behaviour {
@@ -232,8 +230,6 @@ namespace UnityEngine {
     public Vector3 forward => rotation * Vector3.forward;
     public Vector3 right => rotation * Vector3.right;
     public Vector3 up => rotation * Vector3.up;
-    public int childCount => children.Count;
-    public Transform GetChild(int index) => children[index];
 
     public Transform parent { get => parentTransform; set => SetParent(value); }
 
@@ -252,7 +248,6 @@ namespace UnityEngine {
 namespace UnityEngine.SceneManagement {
   public struct Scene {
     public string name { get; internal set; }
-    public bool isLoaded => true;
   }
 
   public static class SceneManager {

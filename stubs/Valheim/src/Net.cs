@@ -61,7 +61,6 @@ public class ZDO
 
     public string GetString(string name, string defaultValue = "") => Get(name, defaultValue);
     public float GetFloat(string name, float defaultValue = 0f) => Get(name, defaultValue);
-    public int GetInt(string name, int defaultValue = 0) => Get(name, defaultValue);
     public long GetLong(string name, long defaultValue = 0L) => Get(name, defaultValue);
     public ZDOID GetZDOID(string name) => Get(name, ZDOID.None);
 
