@@ -36,11 +36,11 @@ public class ExtendedLoggerTests
                 Assert.Contains("info line b", text);
                 Assert.Contains("warning line c", text);
                 Assert.Contains("error line d", text);
-                Assert.Contains("[Info : Chaos Tricks] line a", echo);
+                Assert.Contains($"[Info : {BepInExPlugin.pluginName}] line a", echo);
                 var isEcho = flag == ".debug_bepInEx";
-                Assert.Equal(isEcho, echo.Contains("[Info : Chaos Tricks] line b"));
-                Assert.Equal(isEcho, echo.Contains("[Warning : Chaos Tricks] line c"));
-                Assert.Equal(isEcho, echo.Contains("[Error : Chaos Tricks] line d"));
+                Assert.Equal(isEcho, echo.Contains($"[Info : {BepInExPlugin.pluginName}] line b"));
+                Assert.Equal(isEcho, echo.Contains($"[Warning : {BepInExPlugin.pluginName}] line c"));
+                Assert.Equal(isEcho, echo.Contains($"[Error : {BepInExPlugin.pluginName}] line d"));
             }
         }
         finally

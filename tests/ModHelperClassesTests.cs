@@ -182,7 +182,7 @@ public class ModHelperClassesTests : IDisposable
     }
 
     [Fact]
-    public void BufferedLoggerWritesWhenFullAndOnFlushAndKeepsDebugOnlyWithIsDebug()
+    public void BufferedLoggerWritesWhenFullAndOnFlushAndDropsDebugLines()
     {
         var path = Path.Combine(dir, "log.txt");
         var log = new BufferedLogger(3, "log.txt");
@@ -198,11 +198,6 @@ public class ModHelperClassesTests : IDisposable
         Assert.EndsWith(" four", File.ReadAllLines(path)[3]);
         log.LogClear();
         Assert.Equal("", File.ReadAllText(path));
-
-        var debug = new BufferedLogger(10, "log.txt", true);
-        debug.LogDebugWarning("shown");
-        debug.Flush();
-        Assert.Contains("warning shown", File.ReadAllText(path));
     }
 
     [Fact]

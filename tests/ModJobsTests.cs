@@ -102,7 +102,7 @@ public class ModJobsTests
         ModWorld.Start();
         var load = ModWorld.LoadOutput;
         Assert.True(load.IndexOf("world started") < load.IndexOf("[game] chat: Waiting until an integration"));
-        Assert.Contains("[game] chat: Chaos Tricks connected!", load);
+        Assert.Contains($"[game] chat: {BepInExPlugin.pluginName} connected!", load);
         ModWorld.Connect();
         // Frames of dt 0 keep the mod from retrying while the close is shown.
         var output = ModWorld.Output(() =>
@@ -112,7 +112,7 @@ public class ModJobsTests
             ModWorld.FramesUntil(() => !InteractiveMod.IsAppConnected, 0f);
             ModWorld.Frames(3, 0f);
         });
-        Assert.Contains("[game] chat: Chaos Tricks disconnected!", output);
+        Assert.Contains($"[game] chat: {BepInExPlugin.pluginName} disconnected!", output);
         Assert.Contains("[game] console: nonono", output);
         var settings = InteractiveMod.Settings;
         output = ModWorld.Output(() =>
@@ -121,7 +121,7 @@ public class ModJobsTests
             ModWorld.FramesUntil(() => InteractiveMod.Settings != settings, 0.1f); // the answer to its request
             ModWorld.Frames(2);
         });
-        Assert.Contains("[game] chat: Chaos Tricks connected!", output);
+        Assert.Contains($"[game] chat: {BepInExPlugin.pluginName} connected!", output);
     }
 
     [Fact]

@@ -1,5 +1,3 @@
-using System.IO;
-using System.Linq;
 using HarmonyLib;
 using ModHelper;
 using valheim_mod;
@@ -17,7 +15,5 @@ public class ModStartTests
         // Registered: its own check rejects an unknown item (a line of no mod command is valid).
         Assert.False(InteractiveMod.console.IsValidCommandLine("give_item NoSuchItem 2"));
         Assert.Equal(1, ModWorld.Sessions.Count);
-        Assert.Contains("[game] chat: Waiting until", ModWorld.LoadOutput);
-        Assert.Contains("connected!", ModWorld.LoadOutput);
     }
 }

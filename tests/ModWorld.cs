@@ -69,10 +69,12 @@ public static class ModWorld
             });
             return Player.m_localPlayer;
         }
-        // Other tests point BaseFolder elsewhere; the plug-in set it to its own folder.
+        // Other tests point BaseFolder elsewhere, and may have left the game (StubEngine.Reset)
+        // while they did: the mod reinitialises from its own folder when this leaves the game.
         ModHelper.UtilitySettings.BaseFolder = Folder;
-        if (Game.instance != null)
-            StubWorld.Stop();
+        if (Game.instance == null)
+            StubWorld.Start();
+        StubWorld.Stop();
         return StubWorld.Start();
     }
 

@@ -21,11 +21,10 @@ namespace ModHelper
         protected readonly List<string> buffer = new List<string>();
         protected readonly object locker = new object();
 
-        public BufferedLogger(int bufferSize, string path, bool isDebug = false)
+        public BufferedLogger(int bufferSize, string path)
         {
             this.bufferSize = bufferSize;
             this.path = Path.Combine(UtilitySettings.BaseFolder, path);
-            this.isDebug = isDebug;
         }
 
         public virtual void Log(object obj)

@@ -39,7 +39,6 @@ namespace UnityEngine {
 
   public class GUISkin : Object {
     public GUIStyle label { get; set; } = new GUIStyle { normal = new GUIStyleState { textColor = Color.white } };
-    public GUIStyle box { get; set; } = new GUIStyle();
   }
 
   public static class GUI {
@@ -101,12 +100,10 @@ namespace UnityEngine {
   }
 
   public class Font : Object {
-    public int fontSize { get; private set; }
-
     public Font() { }
     public Font(string name) { this.name = name; }
 
-    public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size };
+    public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname);
   }
 
   public static class Resources {

@@ -131,7 +131,6 @@ namespace UnityEngine {
     }
 
     public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
-    public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
 
     public static Object[] FindObjectsOfType(Type type) {
       var live = StubEngine.Scene.Where(g => g.activeInHierarchy).ToList();
@@ -156,10 +155,8 @@ namespace UnityEngine {
     }
 
     public Transform transform => (Transform)components[0];
-    public GameObject gameObject => this;
     public bool activeSelf { get; internal set; } = true;
     public bool activeInHierarchy => activeSelf && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-    public int layer { get; set; }
 
     public void SetActive(bool value) {
       activeSelf = value;
@@ -196,14 +193,9 @@ namespace UnityEngine {
   public class Component : Object {
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
-    public override string name { get => gameObject.name; set => gameObject.name = value; }
 
     public T GetComponent<T>() => gameObject.GetComponent<T>();
     public Component GetComponent(Type type) => gameObject.GetComponent(type);
-    public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-    public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
-    public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
-    public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
   }
 
   public class Behaviour : Component {
@@ -212,8 +204,6 @@ namespace UnityEngine {
 
   public class MonoBehaviour : Behaviour {
     internal bool awoken, started;
-
-    public static void print(object message) => Debug.Log(message);
   }
 
   /// <summary>
@@ -226,12 +216,9 @@ namespace UnityEngine {
     public Vector3 position { get; set; }
     public Quaternion rotation { get; set; } = Quaternion.identity;
     public Vector3 localScale { get; set; } = Vector3.one;
-    public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
     public Vector3 forward => rotation * Vector3.forward;
-    public Vector3 right => rotation * Vector3.right;
-    public Vector3 up => rotation * Vector3.up;
 
-    public Transform parent { get => parentTransform; set => SetParent(value); }
+    public Transform parent => parentTransform;
 
     public void SetParent(Transform p, bool worldPositionStays) => SetParent(p);
 
@@ -264,10 +251,6 @@ namespace UnityEngine.SceneManagement {
 
 namespace UnityEngine.UI {
   public class Text : MonoBehaviour {
-    public virtual string text { get; set; } = "";
-  }
-
-  public class InputField : MonoBehaviour {
     public virtual string text { get; set; } = "";
   }
 }

@@ -55,9 +55,7 @@ public class ZDO
 
     public void Set(string name, string value) => m_values[name] = value;
     public void Set(string name, float value) => m_values[name] = value;
-    public void Set(string name, int value) => m_values[name] = value;
     public void Set(string name, long value) => m_values[name] = value;
-    public void Set(string name, ZDOID value) => m_values[name] = value;
 
     public string GetString(string name, string defaultValue = "") => Get(name, defaultValue);
     public float GetFloat(string name, float defaultValue = 0f) => Get(name, defaultValue);
@@ -166,10 +164,7 @@ public class ZRoutedRpc
 {
     public static ZRoutedRpc instance;
     public static long Everybody = 0L;
-    private readonly bool m_server;
     private readonly Dictionary<string, List<Action<long, object[]>>> m_functions = new Dictionary<string, List<Action<long, object[]>>>();
-
-    public ZRoutedRpc(bool server) { m_server = server; }
 
     public void Register(string name, Action<long> f) => Add(name, (sender, args) => f(sender));
 

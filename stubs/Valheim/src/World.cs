@@ -153,7 +153,7 @@ public class ZNet : MonoBehaviour
     {
         instance = this;
         ZDOMan.instance = new ZDOMan();
-        ZRoutedRpc.instance = new ZRoutedRpc(true);
+        ZRoutedRpc.instance = new ZRoutedRpc();
     }
 
     private void OnDestroy()
