@@ -245,6 +245,8 @@ public class ModHelperUnityTests
         Assert.True(top > 0 && alphas.Last() < 1f, string.Join(" ", alphas));
         Assert.True(alphas.Take(top).Zip(alphas.Skip(1), (a, b) => a < b).All(x => x));
         Assert.Null(frames.Last().text);
+        // the faded alpha is not left on later GUI drawing
+        Assert.Equal(1f, GUI.color.a);
         // per-type settings at 1920x1080 (0.75 of 2560x1440): font, background image and offset
         Assert.Equal(30, frames.First(f => f.text == "first").style.fontSize);
         Assert.Equal(400, GUI.lastTexture.width);
@@ -274,6 +276,21 @@ public class ModHelperUnityTests
     public void ClearedStoppedAndDisabledNoticesDrawNothing()
     {
         var notify = NewNotify();
+        // a stopped notice is not shown again; the next one follows
+        notify.AddNotifyToQueue("stopped", "info");
+        notify.AddNotifyToQueue("next", "info");
+        Assert.Equal("stopped", Frames(5).Last().text);
+        notify.StopCurrentNotify();
+        Assert.Equal(new[] { "next" }, Shown(Frames(30)));
+        // clearing the queue lets the notice on screen end; one added later is shown
+        notify.AddNotifyToQueue("showing", "info");
+        notify.AddNotifyToQueue("waiting", "info");
+        Assert.Equal("showing", Frames(5).Last().text);
+        notify.ClearNotifyQueue();
+        Assert.Equal(new[] { "showing" }, Shown(Frames(30)));
+        notify.AddNotifyToQueue("later", "info");
+        Assert.Equal(new[] { "later" }, Shown(Frames(30)));
+
         notify.AddNotifyToQueue("a", "info");
         notify.AddNotifyToQueue("b", "info");
         Assert.Equal("a", Frames(5).Last().text);

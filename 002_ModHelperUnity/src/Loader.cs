@@ -21,7 +21,7 @@ namespace ModHelperUnity {
     /// <summary>
     /// Logger
     /// </summary>
-    public static ILogger Logger { get; }
+    public static ModHelper.Interfaces.ILogger Logger { get; }
 
     // ctor
     static Loader() {

@@ -20,8 +20,8 @@ namespace ModHelperUnity {
     /// </summary>
     private bool isDisposed;
     /// <summary>
-    /// Head of the queue is the message on screen; it is dequeued only after its hide stage ends,
-    /// so a new message never starts while one is showing.
+    /// Head of the queue is the message on screen; it is dequeued only after its hide stage ends
+    /// or when it is stopped, so a new message never starts while one is showing.
     /// </summary>
     private Queue<TypedNotifyMessage> messages; // queue of messages
 
@@ -68,7 +68,7 @@ namespace ModHelperUnity {
     /// May be null; every log call goes through the null-conditional operator, so logging is then
     /// skipped.
     /// </summary>
-    protected ILogger logger;
+    protected ModHelper.Interfaces.ILogger logger;
 
     // Main
 
@@ -157,7 +157,7 @@ namespace ModHelperUnity {
     /// Controller initialization
     /// </summary>
     /// <param name="logger">Logger</param>
-    public virtual void PostInit(ILogger logger = null) {
+    public virtual void PostInit(ModHelper.Interfaces.ILogger logger = null) {
       // The logger is replaced on every call, even after initialization.
       this.logger = logger ?? null;
 
@@ -341,14 +341,17 @@ namespace ModHelperUnity {
       if (!isInitiated) return;
 
       messages.Clear();
+      // The message on screen is the queue head: it stays, so Update dequeues it when it ends.
+      if (CurrentMessage != null) messages.Enqueue(CurrentMessage);
     }
 
     /// <summary>
     /// Stop showing notification
     /// </summary>
     public virtual void StopCurrentNotify() {
-      // All stage flags are set to finished and isMessageProcessed is cleared, so the message is
-      // not dequeued. The next Update sees CurrentMessage null and picks the queue head again.
+      // All stage flags are set to finished, isMessageProcessed is cleared and the message on
+      // screen leaves the queue, so the next Update picks the message after it.
+      if (CurrentMessage != null) messages.Dequeue();
       CurrentMessage = null;
 
       isShowAnimationStageFinished = true;
@@ -527,8 +530,9 @@ namespace ModHelperUnity {
     protected virtual void Dispose(bool disposing) {
       if (isDisposed) return;
 
-      // cleanup
-      ClearMessageTextures();
+      // cleanup; textures are destroyed only from Dispose(), since Unity's Destroy may not run on
+      // the finalizer thread
+      if (disposing) ClearMessageTextures();
       // The dictionary is set to null; ClearMessageTextures and later users of the field must
       // handle null.
       messageTextures = null;
@@ -537,7 +541,7 @@ namespace ModHelperUnity {
     }
 
     /// <summary>
-    /// The finalizer passes false, but Dispose(bool) does the same cleanup either way.
+    /// The finalizer passes false, so it leaves the textures alone.
     /// </summary>
     ~TypedNotifyBase() {
       Dispose(false);

@@ -20,7 +20,8 @@ namespace ModHelperUnity.UtilityGUI {
     protected Dictionary<string, Font> fonts;
 
     /// <summary>
-    /// Runs before PostInit, when Settings is still null, so this loop gets an empty array.
+    /// Runs before PostInit, when Settings is still null, so this loop gets an empty array;
+    /// GetFont loads a font of the mod's resources when it is first asked for.
     /// </summary>
     public TypedNotifyOnGUI() {
       fonts = new Dictionary<string, Font>();
@@ -56,6 +57,12 @@ namespace ModHelperUnity.UtilityGUI {
         if (fonts.ContainsKey(unitedFontPosition)) {
           return fonts[unitedFontPosition];
         } else {
+          var fontInsideOfMod = Resources.Load<Font>(path);
+          if (fontInsideOfMod != null) {
+            fonts.Add(path, fontInsideOfMod);
+            return fontInsideOfMod;
+          }
+
           // A new OS font is created for each new size, since size changes with screen resolution.
           var osFont = Font.CreateDynamicFontFromOSFont(path, size);
           if (osFont != null) {
@@ -202,8 +209,9 @@ namespace ModHelperUnity.UtilityGUI {
         GUI.DrawTexture(notifyBackgroundRect, backgroundImage);
         GUI.Label(notifyBackgroundRect, GetFadedText(CurrentMessage.message), notifyTextStyle);
 
-        // restore old matrix
+        // restore old matrix and color
         GUI.matrix = tempMatrix;
+        GUI.color = tempColor;
       }
     }
   }
