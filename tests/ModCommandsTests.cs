@@ -400,6 +400,9 @@ public class ModCommandsTests
     public void Summon_IsRemovedWhenItsPlayerDiesButAnimals_AndWhenItsPlayerIs80Away()
     {
         var p = Fresh();
+        // a character without a network record, listed before the spawns, stops neither check
+        var unrecorded = Spawn<Character>("Greydwarf", new Vector3(-3f, 0f, 0f));
+        ZDOMan.instance.DestroyZDO(Zdo(unrecorded));
         ModWorld.Run("custom_spawn Troll 1");
         ModWorld.Run("custom_spawn Boar 1");
         Spawn<Character>("Skeleton", new Vector3(3f, 0f, 0f));

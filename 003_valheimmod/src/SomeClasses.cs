@@ -175,9 +175,10 @@ namespace valheim_mod
 						continue;
 					}
 
-					// GetZDO returns null on error. The null is caught by the outer catch, which
-					// also ends this pass.
+					// GetZDO returns null on error; that character is skipped.
 					var zDO = GetZDO(charObj);
+					if (zDO == null)
+						continue;
 					var id = charObj.GetInstanceID();
 					var zDOID = zDO.m_uid.ID;
 					var name = zDO.GetString(CustomNameId);

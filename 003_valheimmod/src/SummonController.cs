@@ -70,7 +70,7 @@ namespace valheim_mod
 		{
 			try
 			{
-				Traverse.Create(EnemyHud.instance).Method("ShowHud", new object[] { c, false });
+				Traverse.Create(EnemyHud.instance).Method("ShowHud", new object[] { c, false }).GetValue();
 			}
 			catch (Exception ex)
 			{
@@ -159,6 +159,8 @@ namespace valheim_mod
 						if (!c.IsPlayer())
 						{
 							ZDO zDO = GameProxy.GetZDO(c);
+							if (zDO == null)
+								continue;
 							// Reads the prefab name because the animal check compares prefab
 							// names, not display names.
 							var prefabGO = ZNetScene.instance.GetPrefab(zDO.GetPrefab());
@@ -190,6 +192,8 @@ namespace valheim_mod
 					if (!c.IsPlayer())
 					{
 						ZDO zDO = GameProxy.GetZDO(c);
+						if (zDO == null)
+							continue;
 						var zdoPlayerText = zDO.GetString(GameProxy.PlayerNameSpawnId);
 						var text = player.GetPlayerName();
 						if (!string.IsNullOrEmpty(zdoPlayerText) && zdoPlayerText == text && Vector3.Distance(player.transform.position, c.transform.position) >= 80)

@@ -153,7 +153,7 @@ namespace valheim_mod.Commands
                         zpackage.Write(name);
                         ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "bft_ChangeSpawnedMobNames", new object[] { zpackage });
                     }
-                    if (owner != null)
+                    if (owner != null && zdo != null)
                         zdo.Set(GameProxy.PlayerNameSpawnId, owner.GetPlayerName());
                 }
             }

@@ -28,8 +28,7 @@ namespace valheim_mod.Commands
         }
 
         /// <summary>
-        /// Only names in this list pass validation, so "random" and "all" are rejected here even
-        /// though SwitchFunc handles them.
+        /// Names in this list pass validation, as do "random" and "all", which SwitchFunc handles.
         /// </summary>
         readonly string[] skillList = new string[] {
             "Swords",
@@ -81,7 +80,7 @@ namespace valheim_mod.Commands
 
         public bool IsValidCommandArgs(IEnumerable<string> args)
         {
-            return CommandsValidator.IsValidString(args?.GetEnumerator(), (name) => skillList.Contains(name));
+            return CommandsValidator.IsValidString(args?.GetEnumerator(), (name) => name == "random" || name == "all" || skillList.Contains(name), true);
         }
 
         public void SwitchFunc(string skillParam, int lvl)
