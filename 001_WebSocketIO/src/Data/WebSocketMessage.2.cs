@@ -22,11 +22,11 @@ namespace WebSocketIO.Data
 
         public override string ToString()
         {
-            // Only double quotes in data are escaped, and type is inserted unchanged, so data a"b
-            // is sent as "a\"b".
-            string editeddata = data.Replace("\"", "\\\"");
+            // Both are written as JSON strings, so data a"b is sent as "a\"b" and a backslash or
+            // newline is escaped too.
+            string editeddata = Newtonsoft.Json.JsonConvert.ToString(data);
 
-            return "{\"type\":\"" + type + "\", \"data\":\"" + editeddata + "\"}";
+            return "{\"type\":" + Newtonsoft.Json.JsonConvert.ToString(type) + ", \"data\":" + editeddata + "}";
         }
     }
 }

@@ -18,10 +18,10 @@ namespace WebSocketIO.Data
 
         public override string ToString()
         {
-            // Double quotes in data are escaped by hand, e.g. a"b becomes a\"b. The type is
-            // inserted unescaped.
-            var preparedData = data.Replace("\"", @"\""");
-            return $"{{\"type\":\"{type}\", \"data\":\"{preparedData}\"}}";
+            // Both are written as JSON strings, e.g. a"b becomes "a\"b" and a backslash or newline
+            // is escaped too.
+            var preparedData = Newtonsoft.Json.JsonConvert.ToString(data);
+            return $"{{\"type\":{Newtonsoft.Json.JsonConvert.ToString(type)}, \"data\":{preparedData}}}";
         }
     }
 }
