@@ -60,9 +60,10 @@ namespace valheim_mod.Patchers
         }
 
         /// <summary>
-        /// Piecewise armour curve, the inverse of the game's own armour step that RPC_Damage runs
-        /// after this prefix, so the player takes the given damage. Example: ac 10 with damage 30 gives 40, since 10 ≤ 20. With ac
+        /// Piecewise armour curve. Example: ac 10 with damage 30 gives 40, since 10 ≤ 20. With ac
         /// 10 and damage 4 the minimum is sqrt(160) ≈ 12.6, which is above 4, so 12.6 is returned.
+        /// It inverts the game's own armour step, which RPC_Damage runs after this prefix, so the
+        /// player takes the given damage.
         /// </summary>
         private static float ApplyAC(float ac, float damage)
         {
