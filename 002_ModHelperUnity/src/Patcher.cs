@@ -11,7 +11,7 @@ namespace ModHelperUnity {
     private readonly string nameModDll = "ModHelperUnity.dll";
     private readonly string nameMod = "ModHelperUnity"; // name of mod
 
-    private readonly string strippedFolderName = "UnstrippedLibs";
+    private readonly string unstrippedFolderName = "UnstrippedLibs";
 
     private readonly ILogger logger = new ModHelper.HelperLog("patcher_log.txt"); // logger
 
@@ -62,8 +62,8 @@ namespace ModHelperUnity {
         logger.Log($"Patcher v{Assembly.GetExecutingAssembly().GetName().Version}");
         // If this folder exists in the working directory, it is patched alone and the game folders
         // are not scanned.
-        if (Directory.Exists(strippedFolderName)) {
-          ProcessManagedDir(strippedFolderName, null);
+        if (Directory.Exists(unstrippedFolderName)) {
+          ProcessManagedDir(unstrippedFolderName, null);
           return;
         }
 
@@ -154,12 +154,12 @@ namespace ModHelperUnity {
 
       // First throws if the mod library has no Loader.Init, or the engine has no Application type;
       // PatchUnityEngine logs it.
-      var interactiveMod = injected.MainModule.Types.First(x => x.Name == "Loader");
-      var interactiveModInit = interactiveMod.Methods.First(x => x.Name == "Init");
-      var interactiveModMethod = unity.MainModule.ImportReference(interactiveModInit);
+      var loaderType = injected.MainModule.Types.First(x => x.Name == "Loader");
+      var loaderInit = loaderType.Methods.First(x => x.Name == "Init");
+      var loaderInitReference = unity.MainModule.ImportReference(loaderInit);
 
       logger.Log($"Try to find Application in unity");
-      var window = unity.MainModule.Types.First(x => x.Name == "Application");
+      var applicationType = unity.MainModule.Types.First(x => x.Name == "Application");
 
       // Create ctor with call to Loader.Init
       var returnType = unity.MainModule.ImportReference(typeof(void));
@@ -170,12 +170,12 @@ namespace ModHelperUnity {
       var ctor = new MethodDefinition(".cctor", attr, returnType);
 
       var il = ctor.Body.GetILProcessor();
-      var callInsert = il.Create(OpCodes.Call, interactiveModMethod);
+      var callInsert = il.Create(OpCodes.Call, loaderInitReference);
       il.Append(callInsert);
       il.Append(il.Create(OpCodes.Ret));
 
       // Add as method of some unity engine class
-      window.Methods.Add(ctor);
+      applicationType.Methods.Add(ctor);
 
       logger.Log($"Injecting assembly finished");
     }

@@ -159,7 +159,7 @@ namespace ModHelperUnity {
     /// <param name="logger">Logger</param>
     public virtual void PostInit(ModHelper.Interfaces.ILogger logger = null) {
       // The logger is replaced on every call, even after initialization.
-      this.logger = logger ?? null;
+      this.logger = logger;
 
       // The queue and resources are set up only on the first call; later calls change only the
       // logger.

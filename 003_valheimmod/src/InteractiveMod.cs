@@ -254,14 +254,14 @@ namespace valheim_mod
 
         private void ProcessEvent(IEventsData data)
         {
-            var trimmedCommand = data.EventID;
-            if (string.IsNullOrEmpty(trimmedCommand))
+            var eventID = data.EventID;
+            if (string.IsNullOrEmpty(eventID))
                 return;
 
-            LoggerFactory.Logger.Log($"try to execute event: '{trimmedCommand}'");
+            LoggerFactory.Logger.Log($"try to execute event: '{eventID}'");
             // An unknown event ID yields null, which is still passed on; RunCommand then reports
             // failure and no notice is shown.
-            var commandLine = commandManager.GetCommandData(trimmedCommand)?.Trim();
+            var commandLine = commandManager.GetCommandData(eventID)?.Trim();
             ProcessCommands(commandLine, data);
         }
 

@@ -23,8 +23,8 @@ namespace valheim_mod
 
 		private const float initTimer = 1.8f;
 		private const float initTimerFixCharacters = 1f;
-		private float dotTimer = 1.8f;
-		private float timerFixCharacters = 1.0f;
+		private float dotTimer = initTimer;
+		private float timerFixCharacters = initTimerFixCharacters;
 		private float killEnemiesTimer = 1.0f;
 
 		/// <summary>
@@ -113,9 +113,9 @@ namespace valheim_mod
 						ZDO zDO = GameProxy.GetZDO(c);
 						if (zDO == null)
 							continue;
-						uint idGarbage = zDO.m_uid.ID;
-						long userGarbage = zDO.m_uid.UserID;
-						PackageEnemiesData z = GetPackageEnemyName(idGarbage, userGarbage);
+						uint zdoID = zDO.m_uid.ID;
+						long zdoUserID = zDO.m_uid.UserID;
+						PackageEnemiesData z = GetPackageEnemyName(zdoID, zdoUserID);
 						if (z == null)
 							continue;
 						string text = z.name;
@@ -215,7 +215,7 @@ namespace valheim_mod
 			timerFixCharacters -= dt;
 			if (timerFixCharacters <= 0.0f)
 			{
-				timerFixCharacters = 1.0f;
+				timerFixCharacters = initTimerFixCharacters;
 				FixHudNames();
 			}
 

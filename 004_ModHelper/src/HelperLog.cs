@@ -12,7 +12,7 @@ namespace ModHelper
         /// <summary>
         /// Null or empty falls back to the default name; the file always lives under BaseFolder.
         /// </summary>
-        public HelperLog(string path = "interactive_mod_log.txt")
+        public HelperLog(string path = basePath)
         {
             if(string.IsNullOrEmpty(path))
                 path = basePath;

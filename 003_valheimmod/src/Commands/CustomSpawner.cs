@@ -239,15 +239,15 @@ namespace valheim_mod.Commands
 
         public static Vector3 GetPointAtHalfOfSphere(Vector3 basePos, Vector3 forward, float radius)
         {
-            Vector3 vector = UnityEngine.Random.onUnitSphere * radius;
-            vector.y = 0f;
+            Vector3 offset = UnityEngine.Random.onUnitSphere * radius;
+            offset.y = 0f;
             var forwardPos = forward;
             forwardPos.y = 0;
-            float num = Vector3.Angle(vector, forwardPos);
-            float num2 = 0.017453292f * (Mathf.Abs(num) - 90f);
-            if (num > 90f || num < -90f)
-                vector += forward * vector.magnitude * Mathf.Sin(num2) * 2f;
-            return basePos + vector;
+            float angle = Vector3.Angle(offset, forwardPos);
+            float angleBehindSide = Mathf.Deg2Rad * (Mathf.Abs(angle) - 90f);
+            if (angle > 90f || angle < -90f)
+                offset += forward * offset.magnitude * Mathf.Sin(angleBehindSide) * 2f;
+            return basePos + offset;
         }
 
         public static GameObject SpawnSingleObject(GameObject prefab, Vector3 pos)

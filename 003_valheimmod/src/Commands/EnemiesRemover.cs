@@ -22,9 +22,9 @@ namespace valheim_mod.Commands
 
         public static void Kill(Character c)
         {
-            var dt = new HitData();
-            dt.m_damage.m_damage = float.MaxValue;
-            c.Damage(dt);
+            var hitData = new HitData();
+            hitData.m_damage.m_damage = float.MaxValue;
+            c.Damage(hitData);
         }
 
         public static void KillAll()

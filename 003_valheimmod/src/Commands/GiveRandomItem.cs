@@ -37,11 +37,11 @@ namespace valheim_mod.Commands
 
             if (InteractiveMod.Settings.isAllPlayers)
             {
-                var rand = new ZPackage();
-                rand.Write(groupName);
-                rand.Write(count);
-                rand.Write(playerName);
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_GiveRandomItem", rand);
+                var package = new ZPackage();
+                package.Write(groupName);
+                package.Write(count);
+                package.Write(playerName);
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_GiveRandomItem", package);
             }
             else
             {

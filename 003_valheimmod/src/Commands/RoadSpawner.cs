@@ -17,17 +17,17 @@ namespace valheim_mod.Commands
 
         public bool Execute(IEnumerable<string> args)
         {
-            int periodInSec = CommandsArgsReader.ReadInt(args?.GetEnumerator(), 10000);
+            int durationMs = CommandsArgsReader.ReadInt(args?.GetEnumerator(), 10000);
 
             if (InteractiveMod.Settings.isAllPlayers)
             {
                 ZPackage start_road = new ZPackage();
-                start_road.Write(periodInSec);
+                start_road.Write(durationMs);
                 ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_RoadSpawner", start_road);
             }
             else
             {
-                SpawnRoad(GameProxy.CurrentPlayer, periodInSec);
+                SpawnRoad(GameProxy.CurrentPlayer, durationMs);
             }
             return true;
         }

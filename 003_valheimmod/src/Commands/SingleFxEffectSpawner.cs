@@ -38,7 +38,7 @@ namespace valheim_mod.Commands
 
         public static void SpawnFX(Player p, string name)
         {
-            FxEffectSpawner.SpawnFXAtCharacter(p, name, new Vector3(0f, 1f, 0f));
+            FxEffectSpawner.SpawnFXAtCharacter(p, name, Vector3.up);
         }
 
     }

@@ -25,7 +25,7 @@ namespace valheim_mod.Commands
 
         public static void SpawnFX(string name)
         {
-            FxEffectSpawner.SpawnDamageFXAtCharacter(GameProxy.CurrentPlayer, name, new Vector3(0f, 1f, 0f));
+            FxEffectSpawner.SpawnDamageFXAtCharacter(GameProxy.CurrentPlayer, name, Vector3.up);
         }
     }
 }

@@ -26,12 +26,12 @@ namespace valheim_mod.Commands
             var strIter = args?.GetEnumerator();
 
 
-            // Argument order: name, count, level, spawn chance, then damage ranges read from the
+            // Argument order: name, count, level, hit points percent, then damage ranges read from the
             // same iterator.
             string objName = CommandsArgsReader.ReadString(strIter, "");
             int count = CommandsArgsReader.ReadInt(strIter, 1);
             int level = CommandsArgsReader.ReadInt(strIter, 0);
-            float spawnChance = CommandsArgsReader.ReadFloat(strIter, 1);
+            float hitsPercent = CommandsArgsReader.ReadFloat(strIter, 1);
             var damage = new DamageRanges();
             damage.ReadFromArgs(strIter);//load int ranges
 
@@ -43,11 +43,11 @@ namespace valheim_mod.Commands
             {
                 // The package is built by CustomSpawner. It must match how
                 // RPC_SpawnObjectsInWater's NetworkSpawnData is read.
-                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_CustomSpawnerWater", CustomSpawner.GenerateSpawnPackage(objName, count, level, spawnChance, hasDrop, damage, data));
+                ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_CustomSpawnerWater", CustomSpawner.GenerateSpawnPackage(objName, count, level, hitsPercent, hasDrop, damage, data));
             }
             else
             {
-                SpawnObjectsInWater(objName, count, level, spawnChance, damage, hasDrop, data);
+                SpawnObjectsInWater(objName, count, level, hitsPercent, damage, hasDrop, data);
             }
             return true;
 
@@ -68,9 +68,9 @@ namespace valheim_mod.Commands
             List<Vector3> waterPositions = new List<Vector3>();
             for (int x = -range; x <= range; x += 2)
             {
-                for (int y = -range; y <= range; y += 2)
+                for (int z = -range; z <= range; z += 2)
                 {
-                    var pos = basePos + new Vector3(x, 0, y);
+                    var pos = basePos + new Vector3(x, 0, z);
                     var height = ZoneSystem.instance.GetSolidHeight(pos);
                     if (height < ZoneSystem.instance.m_waterLevel)
                     {

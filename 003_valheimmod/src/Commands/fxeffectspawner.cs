@@ -4,7 +4,6 @@ using ModHelper;
 using ModHelper.Interfaces;
 using UnityEngine;
 using EventsIO.Interfaces;
-using static ItemDrop;
 
 namespace valheim_mod.Commands
 {
@@ -54,7 +53,7 @@ namespace valheim_mod.Commands
                 {
                     // Only prefabs that carry an IProjectile component are set up; any other
                     // prefab is just placed.
-                    iP.Setup(ch, Vector3.one, 0.5f, null, (ItemData)null, (ItemData)null);
+                    iP.Setup(ch, Vector3.one, 0.5f, null, null, null);
                 }
             }
             catch (Exception e)
@@ -75,7 +74,7 @@ namespace valheim_mod.Commands
                 var iP = projectile.GetComponent<IProjectile>();
                 if (iP != null)
                 {
-                    iP.Setup(null, Vector3.one, 0.2f, null, (ItemData)null, (ItemData)null);
+                    iP.Setup(null, Vector3.one, 0.2f, null, null, null);
                 }
             }
             catch (Exception e)
@@ -86,7 +85,7 @@ namespace valheim_mod.Commands
 
         public static void SpawnFX(Player p, string name)
         {
-            SpawnFXAtCharacter(p, name, new Vector3(0f, 1f, 0f));
+            SpawnFXAtCharacter(p, name, Vector3.up);
         }
 
     }

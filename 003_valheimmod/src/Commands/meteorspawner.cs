@@ -176,18 +176,18 @@ namespace valheim_mod.Commands
         {
             // Players already targeted this round; with isIgnoreClosePlayers set, anyone within 30
             // units of one of them is skipped so a group gets one meteor instead of several.
-            var closestPlayers = new List<Player>();
+            var targetedPlayers = new List<Player>();
             foreach (var player in GameProxy.TargetPlayers)
             {
                 if (isIgnoreClosePlayers)
                 {
-                    if (GameProxy.IsPlayerCloseToOthers(player, closestPlayers, 30f))
+                    if (GameProxy.IsPlayerCloseToOthers(player, targetedPlayers, 30f))
                     {
                         continue;
                     }
                     else
                     {
-                        closestPlayers.Add(player);
+                        targetedPlayers.Add(player);
                     }
                 }
                 Vector3 offset = MathUtility.GetRandomVector(range.randomRangeMin, range.randomRangeMax);

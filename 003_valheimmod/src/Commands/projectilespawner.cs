@@ -32,7 +32,7 @@ namespace valheim_mod.Commands
         {
             foreach (var player in GameProxy.TargetPlayers)
             {
-                Vector3 offset = new Vector3(0f, 1f, 0f);
+                Vector3 offset = Vector3.up;
                 Vector3 playerPos = player.transform.position;
                 GameObject gameObject = GameProxy.SpawnProjectile(playerPos + offset, name);
 

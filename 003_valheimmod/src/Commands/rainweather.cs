@@ -190,9 +190,9 @@ namespace valheim_mod.Commands
                     GameProxy.ScheduleManager.FinishImmediatlyPeriodicTask(periodicCommonID);
                     GameProxy.ScheduleManager.FinishImmediatlyPeriodicTask(periodicCommonRangeID);
 
-                    var zpackage2 = new ZPackage();
-                    zpackage2.Write(string.Empty);
-                    ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_ChangePlayerDebugEnv", zpackage2);
+                    var emptyEnvPackage = new ZPackage();
+                    emptyEnvPackage.Write(string.Empty);
+                    ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_ChangePlayerDebugEnv", emptyEnvPackage);
                     MeteorSpawner.RemoveMeteorOwner();
                 }
             };

@@ -120,9 +120,9 @@ namespace valheim_mod.Commands
                 duration = timer / 1000f,
                 finishAction = () =>
                 {
-                    var zpackage2 = new ZPackage();
-                    zpackage2.Write(string.Empty);
-                    ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_ChangePlayerDebugEnv", zpackage2);
+                    var emptyEnvPackage = new ZPackage();
+                    emptyEnvPackage.Write(string.Empty);
+                    ZRoutedRpc.instance.InvokeRoutedRPC(ZRoutedRpc.Everybody, "telvidex_ChangePlayerDebugEnv", emptyEnvPackage);
 
                     // Ending the periodic task is what stops the spawns. The environment is
                     // cleared first by sending an empty name.
