@@ -7,7 +7,7 @@ using Xunit;
 public class ExtendedLoggerTests
 {
     [Fact]
-    public void M12_EveryLineReachesTheFileOnFlush_DebugLinesAreEchoedOnlyWithDebugBepInExFile()
+    public void EveryLineReachesTheFileOnFlush_DebugLinesAreEchoedOnlyWithDebugBepInExFile()
     {
         ModWorld.Start(); // the loaded plug-in sets the echo's log source, BepInExPlugin.loggerHook
         var dir = Path.Combine(Path.GetTempPath(), "xlog_" + Guid.NewGuid().ToString("N"));

@@ -8,7 +8,7 @@ using valheim_mod;
 using Xunit;
 
 /// <summary>
-/// M5-M8: each console command through its default path (isAllPlayers: a routed RPC that this peer
+/// Each console command through its default path (isAllPlayers: a routed RPC that this peer
 /// receives too), the summoned enemies' rules and the two damage patches, seen as the player sees them.
 /// </summary>
 public class ModCommandsTests
@@ -41,7 +41,7 @@ public class ModCommandsTests
     private static UnityEngine.UI.Text Hud(Character c) => ((EnemyHud.HudData)((IDictionary)typeof(EnemyHud)
         .GetField("m_huds", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(EnemyHud.instance))[c]).m_name;
 
-    // ---- M5: one test per command ----
+    // ---- one test per command ----
 
     [Fact]
     public void CustomSpawn_SpawnsNamedEnemiesOfItsLevelHealthAndDamageNearThePlayer()
@@ -372,7 +372,7 @@ public class ModCommandsTests
         Assert.Equal(2, Spawns("Skeleton").Count);
     }
 
-    // ---- M6: summoned enemies ----
+    // ---- summoned enemies ----
 
     [Fact]
     public void Summon_IsNamedOnTheHudAndDrainedOverTheTimerDuration()
@@ -421,7 +421,7 @@ public class ModCommandsTests
         Assert.Single(Spawns("Skeleton"));
     }
 
-    // ---- M7, M8: damage patches ----
+    // ---- damage patches ----
 
     [Fact]
     public void SpawnHitOnPlayer_UsesTheStoredRangeAndArmourCurve_DefaultHitUnchanged()

@@ -10,8 +10,9 @@ using valheim_mod;
 using Xunit;
 
 /// <summary>
-/// The mod's jobs M2-M4 and M9-M12 end to end: the plug-in as the host loads it, frames, and the
-/// companion app's websocket messages; then every command line of commands.data on the local path.
+/// The mod's settings, events, connection notices, reinit, hotkeys, key events and log end to
+/// end: the plug-in as the host loads it, frames, and the companion app's websocket messages; then
+/// every command line of commands.data on the local path.
 /// </summary>
 public class ModJobsTests
 {
@@ -52,7 +53,7 @@ public class ModJobsTests
             InteractiveMod.ProcessStandardCommand);
 
     [Fact]
-    public void M2_ConfigMessageBecomesSettingsAndIsAllPlayersFalseActsOnTheLocalPlayerOnly()
+    public void ConfigMessageBecomesSettingsAndIsAllPlayersFalseActsOnTheLocalPlayerOnly()
     {
         ModWorld.Start();
         Spawn("Player", new Vector3(50f, 0f, 0f)); // another player's character
@@ -74,7 +75,7 @@ public class ModJobsTests
     }
 
     [Fact]
-    public void M3_EventsRunTheirCommandsWithTheEventsDataAndShowTheTranslatedNotice()
+    public void EventsRunTheirCommandsWithTheEventsDataAndShowTheTranslatedNotice()
     {
         ModWorld.Start();
         if (Console.instance.IsCheatsEnabled())
@@ -97,7 +98,7 @@ public class ModJobsTests
     }
 
     [Fact]
-    public void M4_ConnectionNotices()
+    public void ConnectionNotices()
     {
         ModWorld.Start();
         var load = ModWorld.LoadOutput;
@@ -125,7 +126,7 @@ public class ModJobsTests
     }
 
     [Fact]
-    public void M9_LeavingTheGameReinitialisesTheMod()
+    public void LeavingTheGameReinitialisesTheMod()
     {
         ModWorld.Start();
         ModWorld.Run("custom_spawn Boar 1"); // a summon, drained every 1.8 s
@@ -145,7 +146,7 @@ public class ModJobsTests
     }
 
     [Fact]
-    public void M10_DebugHotkeysReinitKillAllAndDumpToTheLog()
+    public void DebugHotkeysReinitKillAllAndDumpToTheLog()
     {
         ModWorld.Start();
         Spawn("Boar", new Vector3(3f, 0f, 0f));
@@ -170,7 +171,7 @@ public class ModJobsTests
     }
 
     [Fact]
-    public void M11_CtrlKeypad5RunsTheEventsOfTheKeyEventsFile()
+    public void CtrlKeypad5RunsTheEventsOfTheKeyEventsFile()
     {
         ModWorld.Start();
         var path = Path.Combine(ModWorld.Folder, "key_events.txt");
@@ -195,12 +196,12 @@ public class ModJobsTests
     }
 
     [Fact]
-    public void M12_BufferedLogLinesReachTheLogFileWithinFiveSecondsOfFrames()
+    public void BufferedLogLinesReachTheLogFileWithinFiveSecondsOfFrames()
     {
         ModWorld.Start();
         var logger = (BufferedLogger)LoggerFactory.Logger;
         logger.Flush();
-        var marker = "M12 " + Guid.NewGuid();
+        var marker = "marker " + Guid.NewGuid();
         logger.Log(marker);
         Assert.DoesNotContain(marker, File.ReadAllText(LogPath));
         ModWorld.Frames(51); // 5.1 s

@@ -6,7 +6,7 @@ using Xunit;
 public class ModStartTests
 {
     [Fact]
-    public void M1_StartLoadsDataPatchesAndConnectsToThePortOfItsFolder()
+    public void StartLoadsDataPatchesAndConnectsToThePortOfItsFolder()
     {
         ModWorld.Start();
         Assert.Equal(ModWorld.Folder, UtilitySettings.BaseFolder);
